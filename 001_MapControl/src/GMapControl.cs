@@ -237,10 +237,12 @@ namespace MapControl
 		protected override void OnInit(EventArgs e)
 		{
 			base.OnInit(e);
-			//To Resolve DataBinding Issues
+			//To Resolve DataBinding Issues; values set before now (markup) move to the new keys
+			string sLatitude=MarkerLatitudeField,sLongitude=MarkerLongitudeField,sText=MarkerText;
 			this._sViewStateLatitude+=this.ClientID;
 			this._sViewStateLongitude+=this.ClientID;
 			this._sViewStateText+=this.ClientID;
+			MarkerLatitudeField=sLatitude;MarkerLongitudeField=sLongitude;MarkerText=sText;
 		}
 		/// <summary>
 		/// Method that gets executed before the rendering

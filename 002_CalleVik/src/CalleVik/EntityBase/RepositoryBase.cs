@@ -11,6 +11,8 @@ namespace CalleVik.EntityBase
   
   #endregion
   
+  internal enum OpMode {Delete, Save};
+  
   /// <summary>
   /// A repository for an EntityBase type.
   /// </summary>
@@ -264,8 +266,6 @@ namespace CalleVik.EntityBase
           break;
       }
     }
-    
-    internal enum OpMode {Delete, Save};
     
     /// <summary>
     /// Checks the entity constraints and updates them if they are wrong.
