@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using CalleVik.EntityBase;
+using Shop;
 using Xunit;
 
 namespace Tests
@@ -15,10 +16,9 @@ namespace Tests
 
     static void CreateTables()
     {
-      using (ShopContext context = new ShopContext(ShopHelper.Connection)) {
-        context.ExecuteCommand("CREATE TABLE IF NOT EXISTS [Order] (Id INTEGER PRIMARY KEY AUTOINCREMENT, Customer TEXT)");
-        context.ExecuteCommand("CREATE TABLE IF NOT EXISTS Line (Id INTEGER PRIMARY KEY AUTOINCREMENT, OrderId INT, Item TEXT)");
-      }
+      ShopContext.CreateTables();
+      using (ShopContext context = new ShopContext(ShopHelper.Connection))
+        context.ExecuteCommand("CREATE TABLE IF NOT EXISTS Note (Id INTEGER PRIMARY KEY AUTOINCREMENT, Text TEXT)");
     }
 
     static Order NewOrder(string customer, params string[] items)
@@ -36,15 +36,15 @@ namespace Tests
 
     static void Save()
     {
-      Order.Hooks = "";
-      Order saved = NewOrder("Ann").Save();
+      Note.Hooks = "";
+      Note saved = new Note { Text = "a" }.Save();
       Assert.True(saved.Id > 0);
-      Assert.Equal("Saving 0;Saved " + saved.Id + ";", Order.Hooks);
-      saved.Customer = "Bo";
-      Order updated = Order.Save(saved);
+      Assert.Equal("Saving 0;Saved " + saved.Id + ";", Note.Hooks);
+      saved.Text = "b";
+      Note updated = Note.Save(saved);
       Assert.Equal(saved.Id, updated.Id);
-      Assert.Equal("Bo", Order.Load(saved.Id).Customer);
-      Assert.Equal(1, Order.Table.Count(order => order.Id == saved.Id));
+      Assert.Equal("b", Note.Load(saved.Id).Text);
+      Assert.Equal(1, Note.Table.Count(note => note.Id == saved.Id));
     }
 
     [Fact]
@@ -76,16 +76,15 @@ namespace Tests
 
     static void Delete()
     {
-      Order.Hooks = "";
-      Order first = NewOrder("Ed").Save(), second = NewOrder("Fa").Save(), third = NewOrder("Gu").Save();
-      Order.Hooks = "";
+      Note first = new Note().Save(), second = new Note().Save(), third = new Note().Save();
+      Note.Hooks = "";
       first.Delete();
-      Order.Delete(second);
-      Order.Repository.Delete(third.Id);
-      Assert.Equal("Deleting " + first.Id + ";Deleted " + first.Id + ";Deleting " + second.Id + ";Deleted " + second.Id + ";", Order.Hooks);
-      Assert.Null(Order.Load(first.Id));
-      Assert.Null(Order.Load(second.Id));
-      Assert.Null(Order.Load(third.Id));
+      Note.Delete(second);
+      Note.Repository.Delete(third.Id);
+      Assert.Equal("Deleting " + first.Id + ";Deleted " + first.Id + ";Deleting " + second.Id + ";Deleted " + second.Id + ";", Note.Hooks);
+      Assert.Null(Note.Load(first.Id));
+      Assert.Null(Note.Load(second.Id));
+      Assert.Null(Note.Load(third.Id));
     }
 
     [Fact]
@@ -132,11 +131,6 @@ namespace Tests
 
     [Fact]
     public void C8_Query() { AspNet.Run(Query); }
-
-    public class OtherHelper : ShopHelper
-    {
-      public override string GetConnectionString<T>() { return Connection + ";Pooling=False"; }
-    }
 
     static void ContextPerType()
     {
@@ -210,7 +204,7 @@ namespace Tests
     [Fact]
     public void SubclassesAndImplementations()
     {
-      Assert.Contains(typeof(OtherHelper), Utils.GetSubclassesOf(typeof(ShopHelper), false));
+      Assert.Contains(typeof(Order), Utils.GetSubclassesOf(typeof(EntityBase<Order, int, ShopContext>), false));
       Assert.Contains(typeof(OtherHelper), Utils.GetSubclassesOf(typeof(IDataContextHelper), true));
       Assert.Contains(typeof(MapControl.GMapControl), Utils.GetSubclassesOf(typeof(System.Web.UI.Control), true));
       Assert.DoesNotContain(typeof(System.Web.UI.WebControls.WebControl), Utils.GetSubclassesOf(typeof(System.Web.UI.Control), true));
