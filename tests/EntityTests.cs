@@ -113,7 +113,7 @@ namespace Tests
       // Tied to no context: a new one accepts the copy, but not the loaded original.
       ShopContext context = Order.DataContext;
       context.GetTable<Order>().Attach(copy);
-      Assert.ThrowsAny<Exception>(() => Order.DataContext.GetTable<Order>().Attach(loaded));
+      Assert.StartsWith("An attempt has been made to Attach", Assert.ThrowsAny<Exception>(() => Order.DataContext.GetTable<Order>().Attach(loaded)).Message);
     }
 
     [Fact]
