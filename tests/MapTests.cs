@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Drawing;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using MapControl;
 using Xunit;
@@ -159,6 +160,25 @@ namespace Tests
       Assert.DoesNotContain("OverlayLine", html);
     }
 
+    static void UnderDecimalComma(GMapControl map)
+    {
+      CultureInfo culture = CultureInfo.CurrentCulture;
+      System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("sv-SE");
+      Markers(map);
+      Lines(map);
+      Zoom(map);
+      System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+    }
+
+    [Fact]
+    public void NumbersAreWrittenForJavaScriptUnderAnyCulture()
+    {
+      string html = AspNet.Get("Map.aspx", UnderDecimalComma);
+      Assert.Contains("OverlayLocationMap1(18.25,59.5,0,'');", html);
+      Assert.Contains("OverlayLineMap1([new GPoint(2,1.5),new GPoint(4,3),new GPoint(6,5)],3,'#0A00FF',0.5);", html);
+      Assert.Contains("ZoomInMap1(18.1,59.3,7);", html);
+    }
+
     static DataTable Places()
     {
       DataTable table = new DataTable();
@@ -176,12 +196,25 @@ namespace Tests
       map.DataBind();
     }
 
+    static void BindDecimalsAndNullText(GMapControl map)
+    {
+      DataTable table = new DataTable();
+      table.Columns.Add("Lat", typeof(decimal));
+      table.Columns.Add("Lng", typeof(float));
+      table.Columns.Add("Name", typeof(string));
+      table.Rows.Add(59.33m, 18.5f, null);
+      map.DataSource = table;
+      map.DataBind();
+    }
+
     [Fact]
     public void M5_DataBoundMarkers()
     {
       string html = AspNet.Get("Markup.aspx", BindTable);
       Assert.Contains("OverlayLocationMap1(18.06,59.33,1,'Stockholm');", html);
       Assert.Contains("OverlayLocationMap1(11.97,57.7,0,'');", html);
+      // Coordinates of any numeric type; a null text gives a plain marker.
+      Assert.Contains("OverlayLocationMap1(18.5,59.33,0,'');", AspNet.Get("Markup.aspx", BindDecimalsAndNullText));
     }
 
     public class Place
@@ -207,7 +240,7 @@ namespace Tests
       map.MarkerLatitudeField = "Y";
       map.MarkerLongitudeField = "X";
       map.MarkerText = "Text";
-      map.DataSource = new[] { new Place { Y = 1, X = 2, Text = " " }, new Place { Y = 3, X = 4, Text = "A" } };
+      map.DataSource = new[] { new Place { Y = 1, X = 2, Text = " " }, new Place { Y = 3, X = 4, Text = "A" }, new Place { Y = 5, X = 6 } };
       map.DataBind();
     }
 
@@ -230,6 +263,7 @@ namespace Tests
       html = AspNet.Get("Map.aspx", BindObjects);
       Assert.Contains("OverlayLocationMap1(2,1,0,'');", html);
       Assert.Contains("OverlayLocationMap1(4,3,1,'A');", html);
+      Assert.Contains("OverlayLocationMap1(6,5,0,'');", html);
 
       html = AspNet.Get("Map.aspx", BindUnknownField);
       Assert.Contains("Could not Resolve Data source Fields", html);

@@ -6,6 +6,7 @@ using System.Web.UI.WebControls;
 using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Drawing;
+using System.Globalization;
 
 namespace MapControl
 {
@@ -314,7 +315,7 @@ namespace MapControl
 		{
 			// This keeps only the latest call, so only the last centre and zoom requested takes
 			// effect.
-			this._sZoomAndCenter=string.Format("ZoomIn{3}({0},{1},{2});",curPoint.Longitude,curPoint.Latitude,ZoomLevel,this.ClientID);
+			this._sZoomAndCenter=string.Format(CultureInfo.InvariantCulture,"ZoomIn{3}({0},{1},{2});",curPoint.Longitude,curPoint.Latitude,ZoomLevel,this.ClientID);
 		}
 		/// <summary>
 		/// OverLays a line onto the map
@@ -328,7 +329,7 @@ namespace MapControl
 				sPointArray.Append("[");
 				foreach(GPoint cPoint in curLine.LinePoints)
 				{
-					sPointArray.AppendFormat("new GPoint({0},{1}),",cPoint.Longitude,cPoint.Latitude);
+					sPointArray.AppendFormat(CultureInfo.InvariantCulture,"new GPoint({0},{1}),",cPoint.Longitude,cPoint.Latitude);
 				}
 				// This removes the trailing comma, turning "new GPoint(1,2),new GPoint(3,4)," into
 				// a valid array literal. A line with no points produces no call at all.
@@ -336,7 +337,7 @@ namespace MapControl
 				sPointArray.Append("]");
 				
 				//Generate the Java Script Function Call
-				this._sLineOverlay.AppendFormat("OverlayLine{0}({1},{2},'{3}',{4});\n",this.ClientID,sPointArray.ToString()
+				this._sLineOverlay.AppendFormat(CultureInfo.InvariantCulture,"OverlayLine{0}({1},{2},'{3}',{4});\n",this.ClientID,sPointArray.ToString()
 					,curLine.Weight,HelperColorConvertor.ConvertColor(curLine.LineColor),curLine.Opacity);
 				
 				
@@ -350,7 +351,7 @@ namespace MapControl
 		{			
 			if (curMarker.Icon!=null)
 			{
-				this._sPointOverlay.AppendFormat("OverlayCustomMarkerLocation{0}({1},{2},'{3}','{4}',{5},{6},{7},{8},{9},{10},{11},{12},0,'{13}');\n",this.ClientID,
+				this._sPointOverlay.AppendFormat(CultureInfo.InvariantCulture,"OverlayCustomMarkerLocation{0}({1},{2},'{3}','{4}',{5},{6},{7},{8},{9},{10},{11},{12},0,'{13}');\n",this.ClientID,
 					curMarker.Point.Longitude,curMarker.Point.Latitude,
 					EncodeJsString(curMarker.Icon.ImageURL),EncodeJsString(curMarker.Icon.ShadowImageURL),curMarker.Icon.IconSize.Width,
 					curMarker.Icon.IconSize.Height,curMarker.Icon.ShadowSize.Width,curMarker.Icon.ShadowSize.Height,
@@ -359,7 +360,7 @@ namespace MapControl
 			}
 			else
 			{
-				this._sPointOverlay.AppendFormat("OverlayLocation{3}({0},{1},0,'{2}');\n",
+				this._sPointOverlay.AppendFormat(CultureInfo.InvariantCulture,"OverlayLocation{3}({0},{1},0,'{2}');\n",
 					curMarker.Point.Longitude,curMarker.Point.Latitude,
 					string.Empty,this.ClientID);
 			}
@@ -376,7 +377,7 @@ namespace MapControl
 			this._bOverrideEnabledrag=true;
 			if (curMarker.Icon!=null)
 			{
-				this._sPointOverlay.AppendFormat("OverlayCustomMarkerLocation{0}({1},{2},'{3}','{4}',{5},{6},{7},{8},{9},{10},{11},{12},1,'{13}');\n",this.ClientID,
+				this._sPointOverlay.AppendFormat(CultureInfo.InvariantCulture,"OverlayCustomMarkerLocation{0}({1},{2},'{3}','{4}',{5},{6},{7},{8},{9},{10},{11},{12},1,'{13}');\n",this.ClientID,
 					curMarker.Point.Longitude,curMarker.Point.Latitude,
 					EncodeJsString(curMarker.Icon.ImageURL),EncodeJsString(curMarker.Icon.ShadowImageURL),curMarker.Icon.IconSize.Width,
 					curMarker.Icon.IconSize.Height,curMarker.Icon.ShadowSize.Width,curMarker.Icon.ShadowSize.Height,
@@ -385,7 +386,7 @@ namespace MapControl
 			}
 			else
 			{
-				this._sPointOverlay.AppendFormat("OverlayLocation{3}({0},{1},1,'{2}');\n",
+				this._sPointOverlay.AppendFormat(CultureInfo.InvariantCulture,"OverlayLocation{3}({0},{1},1,'{2}');\n",
 					curMarker.Point.Longitude,curMarker.Point.Latitude,
 					sFormattedHtml,this.ClientID);
 			}
@@ -497,8 +498,8 @@ namespace MapControl
 					try
 					{
 						string sText=string.Empty;
-						double sLatitude = (double)DataBinder.GetPropertyValue( item,MarkerLatitudeField);
-						double sLongitude = (double)DataBinder.GetPropertyValue(item,MarkerLongitudeField);
+						double sLatitude = (double)Convert.ChangeType(DataBinder.GetPropertyValue( item,MarkerLatitudeField),typeof(double));
+						double sLongitude = (double)Convert.ChangeType(DataBinder.GetPropertyValue(item,MarkerLongitudeField),typeof(double));
 						// GPoint takes latitude first, unlike the generated script, which takes
 						// longitude first.
 						GPoint curPoint=new GPoint(sLatitude,sLongitude);
@@ -506,7 +507,8 @@ namespace MapControl
 						//Set Text
 						try
 						{
-							sText=(string)DataBinder.GetPropertyValue(item,MarkerText);
+							// A null or DBNull text gives an empty string, so a plain marker.
+							sText=Convert.ToString(DataBinder.GetPropertyValue(item,MarkerText));
 						}catch(Exception e1)
 						{
 							
