@@ -1,7 +1,10 @@
 using System;
+using System.CodeDom.Compiler;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using CalleVik.EntityBase;
+using Microsoft.CSharp;
 using Shop;
 using Xunit;
 
@@ -114,6 +117,8 @@ namespace Tests
       ShopContext context = Order.DataContext;
       context.GetTable<Order>().Attach(copy);
       Assert.StartsWith("An attempt has been made to Attach", Assert.ThrowsAny<Exception>(() => Order.DataContext.GetTable<Order>().Attach(loaded)).Message);
+      // A subclass keeps its own type.
+      Assert.Equal("m", Assert.IsType<Memo>(new Memo { Text = "m" }.Detach()).Text);
     }
 
     [Fact]
@@ -209,6 +214,17 @@ namespace Tests
       Assert.Contains(typeof(MapControl.GMapControl), Utils.GetSubclassesOf(typeof(System.Web.UI.Control), true));
       Assert.DoesNotContain(typeof(System.Web.UI.WebControls.WebControl), Utils.GetSubclassesOf(typeof(System.Web.UI.Control), true));
       Assert.Contains(typeof(System.Web.UI.WebControls.WebControl), Utils.GetSubclassesOf(typeof(System.Web.UI.Control), false));
+
+      // A loaded assembly with a type whose base can't be loaded still gives its other types.
+      string folder = Path.Combine(Path.GetTempPath(), "broken-" + Guid.NewGuid().ToString("N"));
+      Directory.CreateDirectory(folder);
+      string lost = Path.Combine(folder, "Lost.dll"), broken = Path.Combine(folder, "Broken.dll");
+      CSharpCodeProvider compiler = new CSharpCodeProvider();
+      Assert.Empty(compiler.CompileAssemblyFromSource(new CompilerParameters(new string[0], lost), "public class Lost {}").Errors);
+      Assert.Empty(compiler.CompileAssemblyFromSource(new CompilerParameters(new[] { lost }, broken), "public class Orphan : Lost {} public class Kept : System.Attribute {}").Errors);
+      File.Delete(lost);
+      Assembly.LoadFrom(broken);
+      Assert.Contains("Kept", Utils.GetSubclassesOf(typeof(Attribute), true).Select(type => type.Name));
     }
   }
 }

@@ -46,4 +46,8 @@ namespace Tests
     public override void OnDeleting() { Hooks += "Deleting " + Id + ";"; }
     public override void OnDeleted() { Hooks += "Deleted " + Id + ";"; }
   }
+
+  /// <summary>A subclass of an entity, as an inheritance mapping gives.</summary>
+  [DataContract]
+  public class Memo : Note { }
 }

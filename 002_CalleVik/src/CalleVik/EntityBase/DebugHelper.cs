@@ -15,7 +15,7 @@ namespace CalleVik.EntityBase
         try {
           // Write failures are swallowed so that logging can never break the caller. The "u"
           // format gives a sortable universal timestamp.
-          File.AppendAllText(output, DateTime.Now.ToString("u") + ": " + info + "\n");
+          File.AppendAllText(output, DateTime.UtcNow.ToString("u") + ": " + info + "\n");
         }
         catch { }
       }

@@ -29,9 +29,10 @@ namespace CalleVik.EntityBase
     public static T Detach(T item)
     {
       // The type must be serializable by DataContractSerializer. Deferred associations that are
-      // not yet loaded are not forced in by this copy.
+      // not yet loaded are not forced in by this copy. The copy is read back as the item's own
+      // runtime type, which may be a subclass of T.
       string serializedValue = Serialize(item);
-      return (T) Deserialize(typeof(T), serializedValue);
+      return (T) Deserialize(item.GetType(), serializedValue);
     }
 
     private static string Serialize(object value)

@@ -122,8 +122,9 @@ namespace CalleVik.EntityBase
     /// <returns>The entity which was deleted</returns>
     public TEntityType Delete(TKeyType ID)
     {
-      // If the ID does not exist, Load returns null and that null is passed on to Delete.
-      return this.Delete(this.Load(ID));
+      // If the ID does not exist, Load returns null; nothing is deleted and null is returned.
+      TEntityType entity = this.Load(ID);
+      return entity == null ? null : this.Delete(entity);
     }
     
     /// <summary>
@@ -133,9 +134,9 @@ namespace CalleVik.EntityBase
     /// <returns>The entity which was deleted</returns>
     public TEntityType DeleteRecursively(TKeyType ID)
     {
-      // If the ID does not exist, Load returns null and that null is passed on to
-      // DeleteRecursively.
-      return this.DeleteRecursively(this.Load(ID));
+      // If the ID does not exist, Load returns null; nothing is deleted and null is returned.
+      TEntityType entity = this.Load(ID);
+      return entity == null ? null : this.DeleteRecursively(entity);
     }
 
     #endregion
@@ -256,12 +257,13 @@ namespace CalleVik.EntityBase
         case OpMode.Delete:
           try
           {
-            // Any exception from DeleteOnSubmit is swallowed, so an entity that cannot be queued
-            // for deletion is silently skipped.
+            // Any exception from DeleteOnSubmit is passed on, so an entity that cannot be queued
+            // for deletion fails the operation instead of being reported as deleted.
             EntityTable.DeleteOnSubmit(theEntity);
           }
           catch (Exception)
           {
+            throw;
           }
           break;
       }

@@ -31,7 +31,15 @@ namespace CalleVik.EntityBase
       // skipped.
       foreach (Assembly a in Thread.GetDomain().GetAssemblies()) {
         if (!ignoreSystem || !a.FullName.StartsWith ("System.")) {
-          foreach (Type t in a.GetTypes()) {
+          Type[] types;
+          try {
+            types = a.GetTypes();
+          }
+          catch (ReflectionTypeLoadException ex) {
+            // Types whose dependencies cannot be loaded are skipped; the others are still scanned.
+            types = ex.Types.Where(loaded => loaded != null).ToArray();
+          }
+          foreach (Type t in types) {
             // Interfaces are matched by full name rather than by identity, because IsSubclassOf is
             // false for interface implementations. A type that loads under the same name from two
             // assemblies would therefore match both.
