@@ -7,7 +7,7 @@ namespace MapControl
 	{
 		private string _sImageURL;
 		private string _sShadowURL;
-		private GSize _IConSize;
+		private GSize _IconSize;
 		private GSize _ShadowSize;
 		private GPoint _IconAnchor;
 		private GPoint _InfoWindowAnchor;
@@ -33,8 +33,8 @@ namespace MapControl
 		/// </summary>
 		public GSize IconSize
 		{
-			get{return _IConSize;}
-			set{_IConSize=value;}
+			get{return _IconSize;}
+			set{_IconSize=value;}
 		}
 		/// <summary>
 		/// The point of the image to be considered for anchoring a pin
@@ -75,7 +75,7 @@ namespace MapControl
 		{
 			_sImageURL=ImageURL;
 			_sShadowURL=ShadowImageURL;
-			_IConSize=IconSize;
+			_IconSize=IconSize;
 			_ShadowSize=ShadowSize;
 			_IconAnchor=IconAnchor;
 			_InfoWindowAnchor=InfoWindowAnchor;

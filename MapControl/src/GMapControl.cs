@@ -296,10 +296,9 @@ namespace MapControl
 		/// </summary>
 		private void RegisterMapKey()
 		{
-			string sMapKey=string.Empty;
 			// The loader is registered under one fixed key for the whole page, so only the first
 			// control's GoogleMapKey is ever used.
-			sMapKey=string.Format("<script src='http://maps.google.com/maps?file=api&v=1&key={0}' type='text/javascript'></script>",_sGoogleKey);
+			string sMapKey=string.Format("<script src='http://maps.google.com/maps?file=api&v=1&key={0}' type='text/javascript'></script>",_sGoogleKey);
 			if (!this.Page.IsClientScriptBlockRegistered("GMapKey"))
 			{
 				this.Page.RegisterClientScriptBlock("GMapKey",sMapKey);
@@ -498,11 +497,11 @@ namespace MapControl
 					try
 					{
 						string sText=string.Empty;
-						double sLatitude = (double)Convert.ChangeType(DataBinder.GetPropertyValue( item,MarkerLatitudeField),typeof(double));
-						double sLongitude = (double)Convert.ChangeType(DataBinder.GetPropertyValue(item,MarkerLongitudeField),typeof(double));
+						double dLatitude = (double)Convert.ChangeType(DataBinder.GetPropertyValue( item,MarkerLatitudeField),typeof(double));
+						double dLongitude = (double)Convert.ChangeType(DataBinder.GetPropertyValue(item,MarkerLongitudeField),typeof(double));
 						// GPoint takes latitude first, unlike the generated script, which takes
 						// longitude first.
-						GPoint curPoint=new GPoint(sLatitude,sLongitude);
+						GPoint curPoint=new GPoint(dLatitude,dLongitude);
 						GMarker curMarker=new GMarker(curPoint);
 						//Set Text
 						try

@@ -35,8 +35,7 @@ namespace MapControl
 
 			if (ds is DataSet)
 			{
-				DataView dv= ((DataSet) ds).Tables[0].DefaultView;
-				return dv;
+				return ((DataSet) ds).Tables[0].DefaultView;
 			}
 
 			if (ds is IList)
