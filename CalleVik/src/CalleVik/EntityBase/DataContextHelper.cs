@@ -66,7 +66,7 @@ namespace CalleVik.EntityBase
       
       // A new helper instance is created on every call, so helpers must have a public
       // parameterless constructor.
-      string inst = ((IDataContextHelper) Activator.CreateInstance(DataContextHelper.Helpers[typeof(T).FullName])).GetConnectionString<T>();
+      string connectionString = ((IDataContextHelper) Activator.CreateInstance(DataContextHelper.Helpers[typeof(T).FullName])).GetConnectionString<T>();
       
       DebugHelper.Write("Using connection string from helper");
       
@@ -74,7 +74,7 @@ namespace CalleVik.EntityBase
       // returns null and the Invoke below throws.
       ConstructorInfo constructor = typeof(T).GetConstructor(new Type[] { typeof(string) });
       
-      return (T) constructor.Invoke(new object[] { inst });
+      return (T) constructor.Invoke(new object[] { connectionString });
     }
     
     public static void RegisterHelpers()

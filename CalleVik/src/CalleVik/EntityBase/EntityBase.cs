@@ -10,7 +10,7 @@ namespace CalleVik.EntityBase
   #endregion
   
   /// <summary>
-  /// Base class for L2SW s.  Make your business objects derive from this class.  It is assumed that
+  /// Base class for LINQ to SQL entities.  Make your business objects derive from this class.  It is assumed that
   /// only one object is created for a particular row in the database at any one time.
   /// </summary>
   /// <typeparam name="TEntityType">The type of the entity.</typeparam>
@@ -75,11 +75,8 @@ namespace CalleVik.EntityBase
     public static Table <TEntityType> Table
     {
       get {
-        TContextType context;
-        
-        context = EntityBase<TEntityType, TKeyType, TContextType>.DataContext;
         // The context behind this table is never disposed by this property.
-        return context.GetTable<TEntityType>();
+        return EntityBase<TEntityType, TKeyType, TContextType>.DataContext.GetTable<TEntityType>();
       }
     }
     

@@ -214,22 +214,22 @@ namespace CalleVik.EntityBase
                 while (! type.FullName.Contains(".EntityBase`"))
                   type = type.BaseType;
 
-                Type[] subclassTypes = type.GetGenericArguments();
+                Type[] genericArguments = type.GetGenericArguments();
 
                 // get generic class type
-                Type t2 = subclassTypes[0];
+                Type entityType = genericArguments[0];
                 // The three generic arguments of EntityBase give the child's entity, key and
                 // context types, in that order.
-                Type t3 = subclassTypes[1];
-                Type t4 = subclassTypes[2];
+                Type keyType = genericArguments[1];
+                Type contextType = genericArguments[2];
 
                 // instantiate
-                object record = Activator.CreateInstance(Type.GetType("CalleVik.EntityBase.EntityRepository`3").MakeGenericType(t2, t3, t4));
+                object repository = Activator.CreateInstance(Type.GetType("CalleVik.EntityBase.EntityRepository`3").MakeGenericType(entityType, keyType, contextType));
 
                 // The child's set is handled by a repository closed over the child's types but
                 // sharing this context, so a single SubmitChanges covers everything. Reflection is
                 // needed because those types are only known at runtime.
-                record.GetType().GetMethod("IterateEntitySet", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(record, new object[] { property.GetValue(theEntity, null), context, OperationMode, Recursively });
+                repository.GetType().GetMethod("IterateEntitySet", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(repository, new object[] { property.GetValue(theEntity, null), context, OperationMode, Recursively });
               }
               catch (TargetInvocationException ex)
               {
@@ -255,16 +255,9 @@ namespace CalleVik.EntityBase
             EntityTable.Attach(theEntity, true);
           break;
         case OpMode.Delete:
-          try
-          {
-            // Any exception from DeleteOnSubmit is passed on, so an entity that cannot be queued
-            // for deletion fails the operation instead of being reported as deleted.
-            EntityTable.DeleteOnSubmit(theEntity);
-          }
-          catch (Exception)
-          {
-            throw;
-          }
+          // Any exception from DeleteOnSubmit is passed on, so an entity that cannot be queued
+          // for deletion fails the operation instead of being reported as deleted.
+          EntityTable.DeleteOnSubmit(theEntity);
           break;
       }
     }
